@@ -145,6 +145,7 @@ namespace AVILibrary
         private static void ReadAVI(string filename, bool keepOpen)
         {
             infoOffset = JunkOffset = -1; // always reset these in case of multiple read/write
+            tags = new AVITags();
 
             fs = File.Open(filename, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
             br = new BinaryReader(fs);
