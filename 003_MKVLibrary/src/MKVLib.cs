@@ -1101,14 +1101,9 @@ namespace MKVLibrary
 
         private static void Duration(Int64 len)
         {
-            Byte[] dur = new Byte[4];
-            Byte[] dur2 = new Byte[4];
-            dur = br.ReadBytes(4);
-            dur2[0] = dur[3];
-            dur2[1] = dur[2];
-            dur2[2] = dur[1];
-            dur2[3] = dur[0];
-            duration = BitConverter.ToSingle(dur2, 0);
+            Byte[] dur = br.ReadBytes((Int32)len);
+            Array.Reverse(dur);
+            duration = len == 8 ? (Single)BitConverter.ToDouble(dur, 0) : BitConverter.ToSingle(dur, 0);
         }
 
         /*
@@ -2029,6 +2024,15 @@ namespace MKVLibrary
             br.Close();
             bw.Close();
             return true;
+        }
+    }
+
+    public class MKVLibException : ApplicationException
+    {
+        public MKVLibException(string message)
+            : base(message)
+        {
+
         }
     }
 }

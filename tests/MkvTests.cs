@@ -1,0 +1,71 @@
+using System.IO;
+using MKVLibrary;
+using Xunit;
+
+public class MkvTests
+{
+    [Fact]
+    public void ReadsTagsAndDuration()
+    {
+        var tags = MKVLib.ReadMKVTags(TestData.Copy("tagged.mkv"));
+        Assert.Equal("Someone", tags.artist);
+        Assert.Equal("A comment", tags.comment);
+        Assert.Equal(2000, tags.duration);
+        Assert.Equal(1, MKVLib.GetVersion());
+    }
+
+    [Fact]
+    public void WritesToggledTagsAndMergesTheOthersFromTheFile()
+    {
+        string file = TestData.Copy("tagged.mkv");
+        MKVLib.WriteMKV(file, new MKVLib.MKVTags { name = "New Title", nameToggle = true, comment = "ignored" });
+        var read = MKVLib.ReadMKVTags(file);
+        Assert.Equal("New Title", read.name);
+        Assert.Equal("Someone", read.artist);
+        Assert.Equal("A comment", read.comment);
+        Assert.Equal(2000, read.duration);
+    }
+
+    [Fact]
+    public void WritesAndRemovesCoverArt()
+    {
+        string file = TestData.Copy("tagged.mkv");
+        var cover = new MKVLib.coverData { filename = "cover.png", mimeType = "image/png", data = new byte[300] };
+        cover.data[299] = 7;
+        MKVLib.WriteMKV(file, new MKVLib.MKVTags { coverArt = cover, coverArtToggle = true });
+        var read = MKVLib.ReadMKVTags(file);
+        Assert.Equal("cover.png", read.coverArt.filename);
+        Assert.Equal("image/png", read.coverArt.mimeType);
+        Assert.Equal(cover.data, read.coverArt.data);
+        Assert.Equal("Someone", read.artist);
+
+        MKVLib.WriteMKV(file, new MKVLib.MKVTags { coverArtToggle = true });
+        Assert.Null(MKVLib.ReadMKVTags(file).coverArt.data);
+    }
+
+    [Fact]
+    public void WritesAndRemovesChapters()
+    {
+        string file = TestData.Copy("tagged.mkv");
+        var chapters = new[]
+        {
+            new MKVLib.chapData { title = "One", startTime = 0, endTime = 1000 },
+            new MKVLib.chapData { title = "Two", startTime = 1000, endTime = 2000 }
+        };
+        MKVLib.WriteMKV(file, new MKVLib.MKVTags { chapters = chapters, chaptersToggle = true });
+        Assert.Equal(chapters, MKVLib.ReadMKVTags(file).chapters);
+
+        MKVLib.WriteMKV(file, new MKVLib.MKVTags { chaptersToggle = true });
+        var read = MKVLib.ReadMKVTags(file);
+        Assert.Null(read.chapters);
+        Assert.Equal("Someone", read.artist);
+    }
+
+    [Fact]
+    public void FileWithoutSegmentIsRejected()
+    {
+        string file = Path.GetTempFileName();
+        File.WriteAllBytes(file, new byte[] { 0x1A, 0x45, 0xDF, 0xA3, 0x80 });
+        Assert.Throws<MKVLibException>(() => MKVLib.ReadMKVTags(file));
+    }
+}
