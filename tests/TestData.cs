@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 
+// The libraries keep their state in statics and some tests redirect the console, so tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 static class TestData
 {
     public static string Dir => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");

@@ -300,6 +300,13 @@ namespace OBRONO.Files {
         }
 
         /// <summary>
+        /// Every extension of the table, for callers that pick formats by their MIME type.
+        /// </summary>
+        internal static IEnumerable<string> Extensions {
+            get { return MimeTypeDictionary.Keys; }
+        }
+
+        /// <summary>
         /// Lookup is exact and case-sensitive on the MIME type with no trimming. Returns an empty
         /// string for null or empty input and null when the type is unknown.
         /// </summary>
