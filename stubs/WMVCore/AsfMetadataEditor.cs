@@ -95,10 +95,11 @@ namespace WMVCoreStandIn
 				// A descriptor that repeats a content field (some muxers write "title" in both) joins
 				// that field, and is saved in the Content Description object alone.
 				string contentName = ContentNames.FirstOrDefault(n => n.Equals(d.Name, StringComparison.OrdinalIgnoreCase));
-				if (contentName == null || d.Type != DataType.Unicode)
-					attributes.Add(FromFile(d.Name, d.Type, d.ToString, d.ToByteVector, d.ToBool, d.ToDWord, d.ToQWord, d.ToWord, null, Place.Extended));
-				else if (!attributes.Any(a => a.Name == contentName))
-					attributes.Add(new Attribute { Name = contentName, Type = WMT_ATTR_DATATYPE.WMT_TYPE_STRING, Value = Encoding.Unicode.GetBytes(d.ToString()), Place = Place.Content });
+				bool repeatsContent = contentName != null && d.Type == DataType.Unicode;
+				if (repeatsContent && attributes.Any(a => a.Name == contentName))
+					continue;
+				attributes.Add(FromFile(repeatsContent ? contentName : d.Name, d.Type, d.ToString, d.ToByteVector, d.ToBool, d.ToDWord, d.ToQWord, d.ToWord, null,
+					repeatsContent ? Place.Content : Place.Extended));
 			}
 			foreach (DescriptionRecord r in tag.MetadataLibraryObject.Where(r => r.StreamNumber == 0))
 				attributes.Add(FromFile(r.Name, r.Type, r.ToString, r.ToByteVector, r.ToBool, r.ToDWord, r.ToQWord, r.ToWord, r.ToGuid, Place.Library));
