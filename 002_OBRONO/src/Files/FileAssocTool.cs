@@ -9,7 +9,6 @@ namespace OBRONO.Files {
     /// </summary>
     class FileAssocTool {
         private const string ClassesKey = @"Software\Classes";
-        private const string OpenWithKey = "OpenWithProgids";
 
         private readonly FileAssocInfo info;
 
@@ -33,7 +32,7 @@ namespace OBRONO.Files {
         /// Registers the ProgID and makes it the default of each format.
         /// </summary>
         public void Associate() {
-            using (RegistryKey progId = Registry.CurrentUser.CreateSubKey(ClassesKey + @"\" + info.ExecName)) {
+            using (RegistryKey progId = Registry.CurrentUser.CreateSubKey(ProgIdKey)) {
                 progId.SetValue("", info.FriendlyName);
                 using (RegistryKey icon = progId.CreateSubKey("DefaultIcon"))
                     icon.SetValue("", info.IconPath);
@@ -53,7 +52,7 @@ namespace OBRONO.Files {
         /// </summary>
         public void LinkFormats() {
             foreach (string ext in Formats) {
-                using (RegistryKey openWith = Registry.CurrentUser.CreateSubKey(FormatKey(ext) + @"\" + OpenWithKey))
+                using (RegistryKey openWith = Registry.CurrentUser.CreateSubKey(OpenWithKeyOf(ext)))
                     openWith.SetValue(info.ExecName, "");
             }
         }
@@ -74,18 +73,26 @@ namespace OBRONO.Files {
         /// Removes the ProgID and every default and Open-with entry of it.
         /// </summary>
         public void Clean() {
-            Registry.CurrentUser.DeleteSubKeyTree(ClassesKey + @"\" + info.ExecName, false);
+            Registry.CurrentUser.DeleteSubKeyTree(ProgIdKey, false);
             Disassociate();
             foreach (string ext in Formats) {
-                using (RegistryKey openWith = Registry.CurrentUser.OpenSubKey(FormatKey(ext) + @"\" + OpenWithKey, true)) {
+                using (RegistryKey openWith = Registry.CurrentUser.OpenSubKey(OpenWithKeyOf(ext), true)) {
                     if (openWith != null)
                         openWith.DeleteValue(info.ExecName, false);
                 }
             }
         }
 
+        private string ProgIdKey {
+            get { return ClassesKey + @"\" + info.ExecName; }
+        }
+
         private static string FormatKey(string ext) {
             return ClassesKey + @"\." + ext;
+        }
+
+        private static string OpenWithKeyOf(string ext) {
+            return FormatKey(ext) + @"\OpenWithProgids";
         }
     }
 }
