@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using MKVLibrary;
 using Xunit;
@@ -12,6 +13,15 @@ public class MkvTests
         Assert.Equal("A comment", tags.comment);
         Assert.Equal(2000, tags.duration);
         Assert.Equal(1, MKVLib.GetVersion());
+
+        // The same file with its Duration element (44 89, size 8) turned into a Void element of the same length.
+        string noDuration = TestData.Copy("tagged.mkv");
+        byte[] bytes = File.ReadAllBytes(noDuration);
+        int at = BitConverter.ToString(bytes).IndexOf("44-89-88") / 3;
+        bytes[at] = 0xEC;
+        bytes[at + 1] = 0x89;
+        File.WriteAllBytes(noDuration, bytes);
+        Assert.Equal(0, MKVLib.ReadMKVTags(noDuration).duration);
     }
 
     [Fact]

@@ -1486,6 +1486,7 @@ namespace MKVLibrary
             segmentInfoWritten = false;
             segmentDataOffset = -1;
             timecodeScale = 1000000;
+            duration = 0;
             readComplete = false;
             backTrace = new LinkedList<stackElement>();
         
