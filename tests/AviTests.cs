@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Text;
 using AVILibrary;
 using Xunit;
 
@@ -33,6 +35,41 @@ public class AviTests
         AVILib.WriteAVI(file, new AVILib.AVITags { name = "From junk", nameToggle = true });
         Assert.Equal("From junk", AVILib.ReadAVITags(file).name);
         Assert.Equal(length, new FileInfo(file).Length);
+    }
+
+    [Fact]
+    public void UsesATopLevelJunkWithoutTouchingTheHeaders()
+    {
+        AVILib.ReadAVITags(TestData.Copy("untagged.avi")); // its JUNK closes the hdrl list
+        string file = TestData.Copy("untagged.avi");
+        byte[] bytes = File.ReadAllBytes(file);
+        Encoding.ASCII.GetBytes("none").CopyTo(bytes, 4416); // so only the top-level JUNK is left
+        File.WriteAllBytes(file, bytes);
+        AVILib.WriteAVI(file, new AVILib.AVITags { name = "Top", nameToggle = true });
+        Assert.Equal("Top", AVILib.ReadAVITags(file).name);
+        Assert.Equal(BitConverter.ToString(bytes, 0, 24), BitConverter.ToString(File.ReadAllBytes(file), 0, 24));
+    }
+
+    [Fact]
+    public void JunkTooSmallForTheTagsStaysAValidJunk()
+    {
+        string file = TestData.Copy("untagged.avi");
+        Assert.Throws<AVILibException>(() => AVILib.WriteAVI(file, new AVILib.AVITags { comment = new string('c', 2000), commentToggle = true }));
+        byte[] bytes = File.ReadAllBytes(file);
+        Assert.Equal("JUNK", Encoding.ASCII.GetString(bytes, 20 + BitConverter.ToInt32(bytes, 16), 4)); // where hdrl now ends
+        AVILib.WriteAVI(file, new AVILib.AVITags { name = "Fits", nameToggle = true });
+        Assert.Equal("Fits", AVILib.ReadAVITags(file).name);
+    }
+
+    [Fact]
+    public void SkipsTheBodyOfANestedJunk()
+    {
+        string file = TestData.Copy("tagged.avi");
+        byte[] bytes = File.ReadAllBytes(file);
+        for (int i = 220; i < 220 + 4120; i++) // the JUNK inside strl, filled with text
+            bytes[i] = (byte)'x';
+        File.WriteAllBytes(file, bytes);
+        Assert.Equal("My Title", AVILib.ReadAVITags(file).name);
     }
 
     [Fact]

@@ -74,12 +74,17 @@ namespace AVILibrary
             MergeTags(ref newTags, tags);
             bw = new BinaryWriter(fs);
 
-            byte[] data = CreateInfoBlock(newTags);
-            if (!ReplaceInfoBlock(data))
-                RaiseCustomException("Failed replacing info block");
-
-            br.Close();
-            bw.Close();
+            try
+            {
+                byte[] data = CreateInfoBlock(newTags);
+                if (!ReplaceInfoBlock(data))
+                    RaiseCustomException("Failed replacing info block");
+            }
+            finally
+            {
+                br.Close();
+                bw.Close();
+            }
             return true;
         }
 
@@ -144,7 +149,7 @@ namespace AVILibrary
 
         private static void ReadAVI(string filename, bool keepOpen)
         {
-            infoOffset = JunkOffset = -1; // always reset these in case of multiple read/write
+            infoOffset = JunkOffset = JunkListSizeOffset = -1; // always reset these in case of multiple read/write
             tags = new AVITags();
 
             fs = File.Open(filename, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
@@ -202,7 +207,10 @@ namespace AVILibrary
 
 
             if (infoOffset == -1 && JunkOffset == -1)
+            {
+                br.Close();
                 RaiseCustomException("No INFO or JUNK block, can not be tagged.");
+            }
 
             if (!keepOpen)
                 br.Close();
@@ -296,8 +304,8 @@ namespace AVILibrary
                         JunkListSizeOffset = lastListSizeOffset;
                         JunkListSize = lastListSize;
                         JunkOffset = br.BaseStream.Position - 8;
-                        br.BaseStream.Seek(len, SeekOrigin.Current);
                     }
+                    br.BaseStream.Seek(len, SeekOrigin.Current);
                 }
                 else
                 {
@@ -397,11 +405,15 @@ namespace AVILibrary
                     restoreLen = listSize;
                     if (listSize < 36)
                         RaiseCustomException("No INFO block and first JUNK block too small");
+                    stoppedAtTopLevel = true;
                     try
                     {
-                        bw.BaseStream.Seek(JunkListSizeOffset, SeekOrigin.Begin);
-                        JunkListSize -= listSize + 8;
-                        bw.Write((int)JunkListSize);
+                        if (JunkListSizeOffset != -1) // a JUNK block found at top level has no list to leave
+                        {
+                            bw.BaseStream.Seek(JunkListSizeOffset, SeekOrigin.Begin);
+                            JunkListSize -= listSize + 8;
+                            bw.Write((int)JunkListSize);
+                        }
                         bw.BaseStream.Position = JunkOffset;
                         WriteFourCC("LIST");
                         infoOffset = JunkOffset;
@@ -439,9 +451,8 @@ namespace AVILibrary
                         return true;
                     }
                     // look for the JUNK jank to turn into an INFO block as we're replacing it/expanding it anyway
-                    if (JunkOffset != -1 && !stoppedAtTopLevel)
+                    if (JunkOffset != -1)
                     {
-                        stoppedAtTopLevel = true;
                         br.BaseStream.Seek(infoOffset, SeekOrigin.Begin);
                         string infoFourCC = ReadFourCC();
                         if (infoFourCC == "LIST")
@@ -449,6 +460,8 @@ namespace AVILibrary
                             bw.BaseStream.Seek(infoOffset, SeekOrigin.Begin);
                             WriteFourCC("JUNK");
                         }
+                        if (stoppedAtTopLevel)
+                            return false; // the JUNK block is too small as well, it stays JUNK
                         infoOffset = -1; // don't want to search for more LIST blocks and shrink them anymore
                         continue;
                     }
