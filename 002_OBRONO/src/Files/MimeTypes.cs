@@ -99,9 +99,7 @@ namespace OBRONO.Files {
             UTIMimeType.Add("public.mpeg-4", MimeTypes.MP4Video);
             UTIMimeType.Add("public.mpeg", "video/mpeg");
             UTIMimeType.Add("com.apple.m4a-audio", "audio/m4a");
-            // This key contains a zero-width space and a trailing space, so a plain lookup of the
-            // identifier typed normally will not match it.
-            UTIMimeType.Add("com.apple.protected-\u200Bmpeg-4-audio ", "audio/m4b");
+            UTIMimeType.Add("com.apple.protected-mpeg-4-audio", "audio/m4b");
             UTIMimeType.Add("public.mp3", "audio/mp3");
             UTIMimeType.Add("public.plain-text", MimeTypes.PlainText);
             UTIMimeType.Add("public.text", MimeTypes.PlainText);
@@ -133,9 +131,7 @@ namespace OBRONO.Files {
             mimeTypeUTI.Add("video/quicktime", "com.apple.quicktime-movie");
             mimeTypeUTI.Add(vCardText, "public.vcard");
             mimeTypeUTI.Add("text/x-vlocation", "public.vcard");
-            // PlainText maps back to "public.url", while "public.text" and "public.plain-text"
-            // both map forward to PlainText, so a round trip changes the identifier.
-            mimeTypeUTI.Add(MimeTypes.PlainText, "public.url");
+            mimeTypeUTI.Add(MimeTypes.PlainText, "public.plain-text");
             mimeTypeUTI.Add(PPT2007Document, "org.openxmlformats.presentationml.presentation");
             mimeTypeUTI.Add("application/x-diskcopy", "dyn.age80k5ph");
             mimeTypeUTI.Add("application/com.apple.notes.sketch", "com.apple.notes.sketch");
@@ -293,7 +289,7 @@ namespace OBRONO.Files {
         public static string MimeTypeByExtension(string @extension) {
             string mimeType = string.Empty;
             if (!string.IsNullOrEmpty(extension)) {
-                string ext = extension.Trim().TrimStart('.').ToLower();
+                string ext = extension.Trim().TrimStart('.').ToLowerInvariant();
                 MimeTypeDictionary.TryGetValue(ext, out mimeType);
             }
             return mimeType;
