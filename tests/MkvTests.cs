@@ -72,6 +72,28 @@ public class MkvTests
     }
 
     [Fact]
+    public void FindsWhatOnlyTheSecondarySeekHeadPointsTo()
+    {
+        // tagged.mkv with the Void after its SeekHead moved before it, so the SeekHead has no room to grow.
+        string file = TestData.Copy("tagged.mkv");
+        byte[] bytes = File.ReadAllBytes(file);
+        byte[] moved = new byte[161];
+        Array.Copy(bytes, 121, moved, 0, 92);
+        Array.Copy(bytes, 52, moved, 92, 69);
+        moved.CopyTo(bytes, 52);
+        File.WriteAllBytes(file, bytes);
+        var chapters = new[] { new MKVLib.chapData { title = "One", startTime = 0, endTime = 1000 } };
+        var cover = new MKVLib.coverData { filename = "cover.png", mimeType = "image/png", data = new byte[300] };
+        MKVLib.WriteMKV(file, new MKVLib.MKVTags { chapters = chapters, chaptersToggle = true, coverArt = cover, coverArtToggle = true });
+        Assert.Equal(chapters, MKVLib.ReadMKVTags(file).chapters);
+
+        MKVLib.WriteMKV(file, new MKVLib.MKVTags { name = "Again", nameToggle = true });
+        var read = MKVLib.ReadMKVTags(file);
+        Assert.Equal(chapters, read.chapters);
+        Assert.Equal("Again", read.name);
+    }
+
+    [Fact]
     public void FileWithoutSegmentIsRejected()
     {
         string file = Path.GetTempFileName();

@@ -1175,7 +1175,7 @@ namespace MKVLibrary
             
             br.BaseStream.Seek(tagsOffset + 4, SeekOrigin.Begin);
 
-            Int64 tagsLen = GetDataSize(out dsLen);
+            Int64 tagsLen = tagsOffset != -1 ? GetDataSize(out dsLen) : 0; // without a Tags element there is nothing to read
             Int64 tagEnd = br.BaseStream.Position;
             while (br.BaseStream.Position < tagEnd + tagsLen)
             {
@@ -1516,6 +1516,13 @@ namespace MKVLibrary
                 ElemProc(mkid.len);
                 backTrace.RemoveLast();
             }
+            if (secondarySeekHeadOffset != -1)
+            {
+                //the Seeks that did not fit in the primary SeekHead
+                br.BaseStream.Seek(secondarySeekHeadOffset, SeekOrigin.Begin);
+                readComplete = false;
+                ProcessSubElements(GetID().len);
+            }
             if (segmentOffset == -1)
             {
                 RaiseCustomException("No Segment Element in file.");
@@ -1594,11 +1601,21 @@ namespace MKVLibrary
       
         public static MKVTags ReadMKVTags(String filename)
         {
-            MKVTags t = OpenFile(filename, true);
-            br.Close();
-            if (bw != null)
+            MKVTags t;
+            try
             {
-                bw.Close();
+                t = OpenFile(filename, true);
+            }
+            finally
+            {
+                if (br != null)
+                {
+                    br.Close();
+                }
+                if (bw != null)
+                {
+                    bw.Close();
+                }
             }
             return t;
         }
@@ -1902,6 +1919,9 @@ namespace MKVLibrary
                 case 0x1254C367: //Tags
                     tagsOffset = position;
                     break;
+                case 0x114D9B74: //SeekHead
+                    secondarySeekHeadOffset = position;
+                    break;
                 case 0x1549A966: //Info
                     segmentInfoOffset = position;
                     break;
@@ -2016,14 +2036,25 @@ namespace MKVLibrary
             
         public static Boolean WriteMKV(String filename, MKVTags tags)
         {
-            MKVTags oldTags = OpenFile(filename, false);
+            try
+            {
+                MKVTags oldTags = OpenFile(filename, false);
 
-            MergeTags(ref tags, oldTags);
+                MergeTags(ref tags, oldTags);
 
-            WriteData(tags);
-
-            br.Close();
-            bw.Close();
+                WriteData(tags);
+            }
+            finally
+            {
+                if (br != null)
+                {
+                    br.Close();
+                }
+                if (bw != null)
+                {
+                    bw.Close();
+                }
+            }
             return true;
         }
     }
