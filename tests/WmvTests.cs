@@ -68,6 +68,16 @@ public class WmvTests
     }
 
     [Fact]
+    public void WritesAValueThatOnlyTheFileReadBeforeHad()
+    {
+        string other = TestData.Copy("tagged.wmv");
+        mainClass.WriteWMVTags(other, new mainClass.WMVTags { genre = "", genreToggle = true });
+        Assert.Equal("Drama", mainClass.ReadWMVTags(TestData.Copy("tagged.wmv")).genre);
+        mainClass.WriteWMVTags(other, new mainClass.WMVTags { genre = "Drama", genreToggle = true });
+        Assert.Equal("Drama", mainClass.ReadWMVTags(other).genre);
+    }
+
+    [Fact]
     public void ReportsMissingFilesAndReadOnlyDuration()
     {
         var missing = Assert.Throws<WMVLibException>(() => mainClass.ReadWMVTags("/nonexistent/file.wmv"));

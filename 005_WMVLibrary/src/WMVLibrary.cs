@@ -109,14 +109,18 @@ namespace WMVLibrary
 	
 		/// <summary>
 		/// The file stays open from FillTags through WriteTags; closing the editor is what commits
-		/// the changes, so it must come last.
+		/// the changes, so it must come last. The shared tags are reset first, as on a read.
 		/// </summary>
 		public static void WriteWMVTags(string filename, WMVTags tags) {
+			mainClass.tags = new WMVTags();
 			WMVTags thisTag = FillTags(filename,true,true);
-			MergeTags(ref tags,thisTag);
-			WriteTags(tags,thisTag);
-			metadataEditor.Close();
-			metadataEditor = null;
+			try {
+				MergeTags(ref tags,thisTag);
+				WriteTags(tags,thisTag);
+			} finally {
+				metadataEditor.Close();
+				metadataEditor = null;
+			}
 		}
 	
 
@@ -241,7 +245,7 @@ namespace WMVLibrary
 			{
 				// String values end in a two-byte UTF-16 null; trimming it keeps it out of the
 				// decoded text. Duration and picture are binary and are left whole.
-				Array.Resize(ref tagValue, tagValue.Length - 2);
+				Array.Resize(ref tagValue, Math.Max(tagValue.Length - 2, 0));
 				decodedVal = System.Text.Encoding.Unicode.GetString(tagValue);
 			}
 	
@@ -627,6 +631,8 @@ namespace WMVLibrary
 				coreWriteTag("WM/Picture",data,WMT_ATTR_DATATYPE.WMT_TYPE_BINARY);
 
 				Marshal.FreeCoTaskMem(mimeTypePtr);
+				Marshal.FreeCoTaskMem(descriptionPtr);
+				Marshal.FreeCoTaskMem(dataPtr);
 			}
 		}
 
