@@ -58,10 +58,11 @@ public class NpsReportTests
     public void StartsWithTheSurveyUrlAndSubmitSetsThirtyDays()
     {
         string ini = Ini("[Product]\nNPSPopupInterval=7\n");
-        string output = Run(Finish + Submit + CloseWindow, "-pid", "5", "-pv", "1.0", "-lng", "de", "-email", "a@b.c", "-uid", "u1",
+        string output = Run(Finish + Submit + CloseWindow, "-pid", "5", "-pv", "1.0", "-lng", "de", "-email", "a+b@c.d", "-uid", "u1",
             "-ut", "2", "-tid", "t1", "-did", "d1", "-style", "dark", "-iniPath", ini);
-        Assert.Equal("https://survey.example/nps2/?embed=desktop&lang=de&email=a@b.c&theme=dark&source="
-            + "{\"tid\":\"t1\",\"did\":\"d1\",\"pid\":5,\"pv\":\"1.0\",\"ut\":2,\"uid\":\"u1\"}", output.Trim());
+        // Each value is escaped, the JSON {"tid":"t1","did":"d1","pid":5,"pv":"1.0","ut":2,"uid":"u1"} too.
+        Assert.Equal("https://survey.example/nps2/?embed=desktop&lang=de&email=a%2Bb%40c.d&theme=dark&source="
+            + "%7B%22tid%22%3A%22t1%22%2C%22did%22%3A%22d1%22%2C%22pid%22%3A5%2C%22pv%22%3A%221.0%22%2C%22ut%22%3A2%2C%22uid%22%3A%22u1%22%7D", output.Trim());
         Assert.Contains("NPSPopupInterval = 30", File.ReadAllText(ini));
         Assert.Contains("Write NPSPopupInterval =30", File.ReadAllText(Log));
     }

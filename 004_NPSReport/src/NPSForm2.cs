@@ -157,7 +157,11 @@ namespace NPSReport
             GraphicsPath FormPath;
             Rectangle rect = new Rectangle(0, 0, this.Width, this.Height);
             FormPath = GetRoundedRectPath(rect, 14);
+            Region oldRegion = this.Region;
             this.Region = new Region(FormPath);
+            FormPath.Dispose();
+            if (oldRegion != null)
+                oldRegion.Dispose();
         }
         /// <summary>
         /// The radius argument is used as the arc's bounding square, so 14 gives corners of radius

@@ -105,10 +105,10 @@ namespace NPSReport
             }
 
             // The placeholders take, in order, -lng, -email, -style and the JSON built from tid,
-            // did, pid, pv, uid and ut.
+            // did, pid, pv, uid and ut, each escaped for the query string.
             string surl = "https://survey.example/nps2/?embed=desktop&lang={0}&email={1}&theme={2}&source={3}";
             NPSURLPARAM oNPSURLPARAM = new NPSURLPARAM(tid, did, pid, pv, uid, ut);
-            string url = string.Format(surl, lng, email, style, oNPSURLPARAM.ToString());
+            string url = string.Format(surl, Uri.EscapeDataString(lng), Uri.EscapeDataString(email), Uri.EscapeDataString(style), Uri.EscapeDataString(oNPSURLPARAM.ToString()));
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
@@ -146,6 +146,7 @@ namespace NPSReport
             string logName = Path.GetFileNameWithoutExtension(Application.ExecutablePath);
             logName = logName + ".log";
             string logFile = Path.Combine(logPath, logName);
+            Directory.CreateDirectory(logPath);
 
             TimeTextWriterTraceListener olistener = new TimeTextWriterTraceListener(logFile);
             olistener.TraceOutputOptions |= TraceOptions.DateTime;
