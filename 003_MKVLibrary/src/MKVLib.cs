@@ -1599,6 +1599,18 @@ namespace MKVLibrary
             throw new MKVLibException(message);
         }
       
+        private static void CloseFiles()
+        {
+            if (br != null)
+            {
+                br.Close();
+            }
+            if (bw != null)
+            {
+                bw.Close();
+            }
+        }
+
         public static MKVTags ReadMKVTags(String filename)
         {
             MKVTags t;
@@ -1608,14 +1620,7 @@ namespace MKVLibrary
             }
             finally
             {
-                if (br != null)
-                {
-                    br.Close();
-                }
-                if (bw != null)
-                {
-                    bw.Close();
-                }
+                CloseFiles();
             }
             return t;
         }
@@ -2046,14 +2051,7 @@ namespace MKVLibrary
             }
             finally
             {
-                if (br != null)
-                {
-                    br.Close();
-                }
-                if (bw != null)
-                {
-                    bw.Close();
-                }
+                CloseFiles();
             }
             return true;
         }
