@@ -64,6 +64,10 @@ public class MkvTests
         };
         MKVLib.WriteMKV(file, new MKVLib.MKVTags { chapters = chapters, chaptersToggle = true });
         Assert.Equal(chapters, MKVLib.ReadMKVTags(file).chapters);
+        // Each chapter has a ChapterUID (73 C4, size 1) that is not 0, which other players need.
+        string written = BitConverter.ToString(File.ReadAllBytes(file));
+        Assert.Contains("73-C4-81-01-80", written);
+        Assert.Contains("73-C4-81-02-80", written);
 
         MKVLib.WriteMKV(file, new MKVLib.MKVTags { chaptersToggle = true });
         var read = MKVLib.ReadMKVTags(file);

@@ -354,9 +354,9 @@ namespace MKVLibrary
         private static Byte[] CreateChapters(chapData[] chapters)
         {
             Byte[] DataSizeString, DataSizeStringTotal;
-            Byte[] DataSizeStart, DataSizeEnd, DataSizeChAtom;
+            Byte[] DataSizeStart, DataSizeEnd, DataSizeChAtom, DataSizeUID;
             Int32 i, ChapAtomSize;
-            Int64 StartTime, EndTime;
+            Int64 StartTime, EndTime, ChapterUID;
 
             Int32 EditionEntrySize = 0;
 
@@ -369,6 +369,7 @@ namespace MKVLibrary
 
                 StartTime = chapters[i].startTime * 1000000L;
                 EndTime = chapters[i].endTime * 1000000L;
+                ChapterUID = i + 1; //unique and not 0 in the edition
 
                 Byte[] t = encoding.GetBytes(chapters[i].title);
 
@@ -376,8 +377,10 @@ namespace MKVLibrary
                 DataSizeStringTotal = CreateDataSizeField(t.Length + DataSizeString.Length + 1);
                 DataSizeStart = CreateDataSizeField(GetDataSizeLength(StartTime));
                 DataSizeEnd = CreateDataSizeField(GetDataSizeLength(EndTime));
-                ChapAtomSize = 4 + DataSizeString.Length + DataSizeStringTotal.Length +
-                    DataSizeStart.Length + GetDataSizeLength(StartTime) + DataSizeEnd.Length + GetDataSizeLength(EndTime) + t.Length;
+                DataSizeUID = CreateDataSizeField(GetDataSizeLength(ChapterUID));
+                ChapAtomSize = 6 + DataSizeString.Length + DataSizeStringTotal.Length +
+                    DataSizeStart.Length + GetDataSizeLength(StartTime) + DataSizeEnd.Length + GetDataSizeLength(EndTime) + t.Length +
+                    DataSizeUID.Length + GetDataSizeLength(ChapterUID);
 
                 DataSizeChAtom = CreateDataSizeField(ChapAtomSize);
 
@@ -418,13 +421,16 @@ namespace MKVLibrary
                 
                 StartTime = chapters[j].startTime * 1000000L;
                 EndTime = chapters[j].endTime * 1000000L;
+                ChapterUID = j + 1; //unique and not 0 in the edition
                 Byte[] t = encoding.GetBytes(chapters[j].title);
                 DataSizeString = CreateDataSizeField(t.Length);
                 DataSizeStringTotal = CreateDataSizeField(t.Length + DataSizeString.Length + 1);
                 DataSizeStart = CreateDataSizeField(GetDataSizeLength(StartTime));
                 DataSizeEnd = CreateDataSizeField(GetDataSizeLength(EndTime));
-                ChapAtomSize = 4 + DataSizeString.Length + DataSizeStringTotal.Length +
-                    DataSizeStart.Length + GetDataSizeLength(StartTime) + DataSizeEnd.Length + GetDataSizeLength(EndTime) + t.Length;
+                DataSizeUID = CreateDataSizeField(GetDataSizeLength(ChapterUID));
+                ChapAtomSize = 6 + DataSizeString.Length + DataSizeStringTotal.Length +
+                    DataSizeStart.Length + GetDataSizeLength(StartTime) + DataSizeEnd.Length + GetDataSizeLength(EndTime) + t.Length +
+                    DataSizeUID.Length + GetDataSizeLength(ChapterUID);
 
                 DataSizeChAtom = CreateDataSizeField(ChapAtomSize);
 
@@ -456,6 +462,19 @@ namespace MKVLibrary
                 }
                 tb = BitConverter.GetBytes(EndTime);
                 for (i = GetDataSizeLength(EndTime) - 1; i >= 0; i--)
+                {
+                    FileBytes[index++] = tb[i];
+                }
+
+                //ChapterUID
+                FileBytes[index++] = 0x73;
+                FileBytes[index++] = 0xC4;
+                for (i = DataSizeUID.Length - 1; i >= 0; i--)
+                {
+                    FileBytes[index++] = DataSizeUID[i];
+                }
+                tb = BitConverter.GetBytes(ChapterUID);
+                for (i = GetDataSizeLength(ChapterUID) - 1; i >= 0; i--)
                 {
                     FileBytes[index++] = tb[i];
                 }
