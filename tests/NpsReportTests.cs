@@ -7,7 +7,7 @@ using Xunit;
 public class NpsReportTests
 {
     // NPSReport.exe in its own output folder, built in the same configuration as the tests.
-    static readonly string Exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../004_NPSReport/src/bin",
+    static readonly string Exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../NPSReport/src/bin",
         Path.GetFileName(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/'))), "net48/NPSReport.exe"));
     static readonly string Log = Path.Combine(Path.GetDirectoryName(Exe), "log/NPSReport.log");
 
