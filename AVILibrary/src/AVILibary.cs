@@ -219,7 +219,7 @@ namespace AVILibrary
 
         private static void ReadList(long len, bool topLevel = false)
         {
-            long listEnd = br.BaseStream.Position - 4;  // currently offset by length and identifier (8 bytes)
+            long listSizeOffset = br.BaseStream.Position - 4;  // currently offset by length and identifier (8 bytes)
             long end = br.BaseStream.Position + len;
 
             while (br.BaseStream.Position < end)
@@ -240,7 +240,7 @@ namespace AVILibrary
                         ReadInfo(len - 4);
                         break;
                     default:
-                        ReadSubListItems(br.BaseStream.Position + len - 4, listEnd, len, topLevel);
+                        ReadSubListItems(br.BaseStream.Position + len - 4, listSizeOffset, len, topLevel);
                         break;
                 }
             }
@@ -253,7 +253,6 @@ namespace AVILibrary
 
             while (br.BaseStream.Position < end)
             {
-                long currentOffset = br.BaseStream.Position;
                 string fourCC = ReadFourCC();
                 long size = br.ReadUInt32();
                 if (size % 2 != 0)  // word align
@@ -278,8 +277,7 @@ namespace AVILibrary
                     break;
                 charList.Add(cRead);
             }
-            string retStr = new string(charList.ToArray());
-            return retStr;
+            return new string(charList.ToArray());
         }
 
         private static void ReadSubListItems(long endPos, long lastListSizeOffset, long lastListSize, bool topLevel = false)
@@ -316,10 +314,7 @@ namespace AVILibrary
 
         private static string ReadFourCC()
         {
-            var bytes = new char[4];
-            bytes = br.ReadChars(4);
-            string retStr = new string(bytes);
-            return retStr;
+            return new string(br.ReadChars(4));
         }
 
         private static void WriteFourCC(string fourcc)
@@ -359,8 +354,7 @@ namespace AVILibrary
             // now name value pairs
             CreateTags(ref byteList, tags);
 
-            byte[] data = byteList.ToArray();
-            return data;
+            return byteList.ToArray();
         }
         private static bool ExpandListBlock(long offset)
         {
@@ -561,8 +555,8 @@ namespace AVILibrary
             PutFourCC(tag, ref byteList);
             PutZString(value, ref byteList);
 
-            if ((byteList).Count % 2 != 0)  // word align
-                (byteList).Add(0);
+            if (byteList.Count % 2 != 0)  // word align
+                byteList.Add(0);
         }
 
         private static byte[] CreateTags(ref List<byte> byteList, AVITags tags)
@@ -596,8 +590,7 @@ namespace AVILibrary
             if (tags.keywordsToggle)
                 CreateNameValue(ref byteList, "IKEY", tags.keywords);
 
-            byte[] b = byteList.ToArray();
-            return b;
+            return byteList.ToArray();
         }
     }
 
