@@ -152,10 +152,10 @@ namespace MKVLibrary
             public Int32 len;
             public Int64 elemID;
 
-            public elemWrittenStackElement(Int32 i, Int64 l)
+            public elemWrittenStackElement(Int32 l, Int64 i)
             {
-                len = i;
-                elemID = l;
+                len = l;
+                elemID = i;
             }
         }
 
@@ -1286,20 +1286,20 @@ namespace MKVLibrary
             br.BaseStream.Seek(offset, SeekOrigin.Begin);
 
             MKID mkid = GetID();
-            Int64 size_ = mkid.IDLen + mkid.dsLen;
-            size_ += mkid.len;
+            Int64 size = mkid.IDLen + mkid.dsLen;
+            size += mkid.len;
 
             br.BaseStream.Seek(mkid.len, SeekOrigin.Current);
 
             if (br.BaseStream.Position >= br.BaseStream.Length)
             {
-                return size_;
+                return size;
             }
             if (br.ReadByte() == 0xEC)
             {
-                size_ += GetCollapsedBlockSize(offset + size_);
+                size += GetCollapsedBlockSize(offset + size);
             }
-            return size_;
+            return size;
         }
 
         private static coverData GetCoverArt()
@@ -1369,12 +1369,12 @@ namespace MKVLibrary
                 return;
             }
             br.BaseStream.Seek(segmentOffset + 4, SeekOrigin.Begin);
-            Int32 sLen;
-            Int64 dsLen = GetDataSize(out sLen);
+            Int32 fieldLen;
+            Int64 segmentLen = GetDataSize(out fieldLen);
 
             bw.BaseStream.Seek(segmentOffset + 4, SeekOrigin.Begin);
-            dsLen += len;
-            if (!PutDataSize(dsLen))
+            segmentLen += len;
+            if (!PutDataSize(segmentLen))
             {
                 RaiseCustomException("Can't increase size of Segment Element");
             }
@@ -1510,7 +1510,6 @@ namespace MKVLibrary
             backTrace = new LinkedList<stackElement>();
         
             Int64 mkvSize;
-            MKVTags tags = new MKVTags();
             br = new BinaryReader(File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
             if (!readOnly)
             {
@@ -1743,17 +1742,14 @@ namespace MKVLibrary
             for (Int32 i = 0; i < len; i++)
             {
                 val <<= 8;
-                Byte b = br.ReadByte();
-                val += b;
+                val += br.ReadByte();
             }
             return val;
         }
 
         private static String ReadString(Int64 len)
         {
-            Byte[] b = ReadElementData(len);
-            UTF8Encoding enc = new UTF8Encoding();
-            return enc.GetString(b);
+            return encoding.GetString(ReadElementData(len));
         }
 
         private static Byte[] ReadElementData(Int64 len)
