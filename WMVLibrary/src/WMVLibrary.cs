@@ -103,8 +103,7 @@ namespace WMVLibrary
 		/// </summary>
 		public static WMVTags ReadWMVTags(string filename) {
 			tags = new WMVTags();
-			WMVTags thisTag = FillTags(filename,false,false);
-			return thisTag;
+			return FillTags(filename,false,false);
 		}
 	
 		/// <summary>
@@ -152,7 +151,7 @@ namespace WMVLibrary
 			WMT_ATTR_DATATYPE aType;
 			ushort langIndex;
 			header.GetAttributeByIndexEx(0,i,pwszName,ref pcchNameLen,out aType, out langIndex, attrValue, ref pcbLength);
-			pwszName = new System.Text.StringBuilder((int)pcchNameLen);
+			pwszName = new System.Text.StringBuilder(pcchNameLen);
 			attrValue = new byte[pcbLength];
 			header.GetAttributeByIndexEx(0,i,pwszName,ref pcchNameLen,out aType, out langIndex, attrValue, ref pcbLength);
 			attrName = pwszName.ToString();
@@ -206,19 +205,19 @@ namespace WMVLibrary
 					// tags.
 					tags.chapters = new chapData[count];
 					for (UInt16 i = 0; i < count; i++) {
-						System.Text.StringBuilder dummy = null;
+						System.Text.StringBuilder markerName = null;
 						UInt16 nameLen = 0;
 						UInt64 pTimeMarker = 0;
 						// First call only learns the name length; the second fills a buffer of
 						// that size.
-						header.GetMarker(i, dummy, ref nameLen, out pTimeMarker);
-						dummy = new System.Text.StringBuilder(nameLen);
+						header.GetMarker(i, markerName, ref nameLen, out pTimeMarker);
+						markerName = new System.Text.StringBuilder(nameLen);
 						// A copy is passed so the buffer capacity and the length given to the call
 						// stay equal.
 						UInt16 nameLen2 = nameLen;
-						header.GetMarker(i, dummy, ref nameLen2, out pTimeMarker);
+						header.GetMarker(i, markerName, ref nameLen2, out pTimeMarker);
 						tags.chapters[i].number = i;
-						tags.chapters[i].title = dummy.ToString();
+						tags.chapters[i].title = markerName.ToString();
 						// Marker times are in 100-nanosecond units, the same as TimeSpan ticks, so
 						// no scaling is needed.
 						tags.chapters[i].duration = new TimeSpan((long)pTimeMarker);
@@ -546,15 +545,15 @@ namespace WMVLibrary
 		private static void coreWriteTag(string name, byte[] data, WMT_ATTR_DATATYPE type) {
 			UInt16 theIndex = 0;
 			ulong byteLength = (ulong)data.Length;
-			bool success;
+			bool indexed;
 				
 			try {
 				if (attributesHash.ContainsKey(name)) {
 					theIndex = (UInt16)attributesHash[name];
-					success = true;
+					indexed = true;
 				} else
-					success = false;
-				if (success) { // tag is already in file, replace old tag
+					indexed = false;
+				if (indexed) { // tag is already in file, replace old tag
 					header.ModifyAttribute(0, theIndex, type, 0, data, byteLength);
 				} else { // tag not yet present in file, just set it
 					header.AddAttribute(0, name, ref theIndex, type, 0, data, byteLength);
@@ -654,8 +653,7 @@ namespace WMVLibrary
 			if (dataLen < 0 || dataLen > bytearray.Length)
 				RaiseCustomException("Invalid picture data length in file.");
 
-			long longVal =  br.ReadInt64();
-			IntPtr dataPtr = (IntPtr) longVal;
+			IntPtr dataPtr = (IntPtr)br.ReadInt64();
 
 			picture.dataLen = (ulong)dataLen;
 			Array.Resize(ref picture.data, (int)picture.dataLen);
