@@ -100,7 +100,7 @@ namespace OBRONO.FileAssociation {
 
         private static void ShowHelp() {
             // The help text is an embedded byte resource and must be stored as UTF-8.
-            string readme = Encoding.UTF8.GetString(OBRONO.FileAssociation.Properties.Resource.README);
+            string readme = Encoding.UTF8.GetString(Resource.README);
             Console.WriteLine(readme);
         }
 

@@ -286,7 +286,7 @@ namespace OBRONO.Files {
         /// lower-cased. Returns an empty string for null or empty input but null for an unknown
         /// extension, since TryGetValue overwrites the out value.
         /// </summary>
-        public static string MimeTypeByExtension(string @extension) {
+        public static string MimeTypeByExtension(string extension) {
             string mimeType = string.Empty;
             if (!string.IsNullOrEmpty(extension)) {
                 string ext = extension.Trim().TrimStart('.').ToLowerInvariant();
