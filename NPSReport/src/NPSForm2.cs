@@ -66,7 +66,7 @@ namespace NPSReport
             }
             catch (Exception ex)
             {
-                WMM.Common.Loger.Write(ex);
+                Loger.Write(ex);
             }
             return 0;
         }
@@ -95,7 +95,7 @@ namespace NPSReport
             InitializeComponent();
             // GCL_STYLE changes the window class, so the drop shadow applies to every window of
             // this class.
-            SetClassLong(this.Handle, GCL_STYLE, GetClassLong(this.Handle, GCL_STYLE) | CS_DropSHADOW);
+            SetClassLong(this.Handle, GCL_STYLE, GetClassLong(this.Handle, GCL_STYLE) | CS_DROPSHADOW);
             ShowInTaskbar = false;
             TopMost = true;
             m_wView = new WebView();
@@ -127,10 +127,10 @@ namespace NPSReport
                 try
                 {
                     Loger.WriteLine(" Create IniConfig ", LogLevel.除错);
-                    IniConfig index = new IniConfig(Program.iniPath);
+                    IniConfig ini = new IniConfig(Program.iniPath);
                     Loger.WriteLine(" Create IniConfig end ", LogLevel.除错);
 
-                    int NPSPopupInterval = index.ReadInt("Product", "NPSPopupInterval", 0);
+                    int NPSPopupInterval = ini.ReadInt("Product", "NPSPopupInterval", 0);
                     if (submitClose)
                     {
                         NPSPopupInterval = 30;
@@ -143,7 +143,7 @@ namespace NPSReport
                     {
                         NPSPopupInterval = 30;
                     }
-                    index.WriteInt("Product", "NPSPopupInterval", NPSPopupInterval);
+                    ini.WriteInt("Product", "NPSPopupInterval", NPSPopupInterval);
                     Loger.WriteLine(string.Format(" Write NPSPopupInterval ={0}", NPSPopupInterval), LogLevel.除错);
                 }
                 catch (Exception exception)
@@ -222,7 +222,7 @@ namespace NPSReport
         [DllImport("user32.dll", EntryPoint = "GetClassLong", CharSet = CharSet.Auto)]
         public static extern int GetClassLong(IntPtr hwnd, int nIndex);
 
-        private const int CS_DropSHADOW = 0x20000;
+        private const int CS_DROPSHADOW = 0x20000;
         private const int GCL_STYLE = (-26);
 
         private const int WM_NPS_HANDLE = 0x0d9a;
